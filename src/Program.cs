@@ -32,10 +32,6 @@ namespace Github_Updater
                 }
             Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\" + programname);
 
-            foreach (string file in Directory.GetFiles(Directory.GetCurrentDirectory() + "\\" + programname))
-            {
-                File.Delete(file);
-            }
             var dir = new DirectoryInfo(temporarydirectory + "Program Files\\");
             foreach (var d in dir.GetDirectories())
             {
@@ -63,6 +59,10 @@ namespace Github_Updater
                 extractedfileparser.WriteFile(configdirectory + "Data.ini", extractedfiledata);
             }
             string ExtractedZipName2 = extractedfiledata["Data"]["ExtractedZipName"];
+            foreach (string file in Directory.GetFiles(Directory.GetCurrentDirectory() + "\\" + programname))
+            {
+                File.Delete(file);
+            }
             DirectoryCopy(temporarydirectory + "Program Files\\ExtractedFolder\\" + ExtractedZipName2,Directory.GetCurrentDirectory() + "\\" + programname);
             File.WriteAllText(temporarydirectory + "\\CurrentVersion.txt", serverversion);
         }

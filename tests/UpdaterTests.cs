@@ -7,8 +7,9 @@ using Xunit;
 public class UpdaterTests
 {
     // Makes a fresh folder the current directory, with the updater's files in it and a file:// server
-    // beside them whose archive holds App-master/new.txt and App-master/sub/deep.txt, then runs Main.
-    static string RunProgram(string currentversion, string serverversion)
+    // beside them whose archive (archive/master.zip unless named otherwise) holds App-master/new.txt and
+    // App-master/sub/deep.txt, then runs Main.
+    static string RunProgram(string currentversion, string serverversion, string archive = "master.zip")
     {
         string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         string server = Path.Combine(root, "server");
@@ -16,7 +17,7 @@ public class UpdaterTests
         Directory.CreateDirectory(Path.Combine(server, "archive"));
         File.WriteAllText(Path.Combine(server, "repo", "App-master", "new.txt"), "new");
         File.WriteAllText(Path.Combine(server, "repo", "App-master", "sub", "deep.txt"), "deep");
-        ZipFile.CreateFromDirectory(Path.Combine(server, "repo"), Path.Combine(server, "archive", "master.zip"));
+        ZipFile.CreateFromDirectory(Path.Combine(server, "repo"), Path.Combine(server, "archive", archive));
         File.WriteAllText(Path.Combine(server, "version.txt"), serverversion);
 
         string updater = Path.Combine(root, "Updater");
@@ -51,5 +52,12 @@ public class UpdaterTests
         Assert.Equal("new", File.ReadAllText(Path.Combine(root, "App", "new.txt")));
         Assert.Equal("deep", File.ReadAllText(Path.Combine(root, "App", "sub", "deep.txt")));
         Assert.Equal("2.0", File.ReadAllText(Path.Combine(root, "Updater", "CurrentVersion.txt")));
+    }
+
+    [Fact]
+    public void FailedDownloadKeepsTheProgramFiles()
+    {
+        Assert.Throws<TargetInvocationException>(() => RunProgram("1.0", "2.0", "other.zip"));
+        Assert.Equal("old", File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "App", "old.txt")));
     }
 }
