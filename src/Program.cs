@@ -58,12 +58,12 @@ namespace Github_Updater
                 extractedfiledata["Data"]["ExtractedZipName"] = extractedzipname;
                 extractedfileparser.WriteFile(configdirectory + "Data.ini", extractedfiledata);
             }
-            string ExtractedZipName2 = extractedfiledata["Data"]["ExtractedZipName"];
+            string ExtractedZipName = extractedfiledata["Data"]["ExtractedZipName"];
             foreach (string file in Directory.GetFiles(Directory.GetCurrentDirectory() + "\\" + programname))
             {
                 File.Delete(file);
             }
-            DirectoryCopy(temporarydirectory + "Program Files\\ExtractedFolder\\" + ExtractedZipName2,Directory.GetCurrentDirectory() + "\\" + programname);
+            DirectoryCopy(temporarydirectory + "Program Files\\ExtractedFolder\\" + ExtractedZipName,Directory.GetCurrentDirectory() + "\\" + programname);
             File.WriteAllText(temporarydirectory + "\\CurrentVersion.txt", serverversion);
         }
         internal static void DirectoryCopy(string sourceDir, string targetDir)
